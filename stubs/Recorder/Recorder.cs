@@ -46,9 +46,8 @@ namespace Recorder
 		static void Main(string[] args) {
 			Recorder recorder = new Recorder(args[0], args[1], int.Parse(args[2]), args.Length > 3 ? int.Parse(args[3]) : -1, Console.Out);
 			recorder.Start();
-			Console.WriteLine("録画機の代わりを起動しました（Enter で終了）");
-			Console.ReadLine();
-			recorder.Stop();
+			Console.WriteLine("録画機の代わりを起動しました（Ctrl+C で終了）");
+			Thread.Sleep(Timeout.Infinite);
 		}
 
 		public void Start() {
@@ -56,14 +55,6 @@ namespace Recorder
 			httpListener.Start();
 			new Thread(AcceptLoop) { IsBackground = true }.Start();
 			new Thread(HttpLoop) { IsBackground = true }.Start();
-		}
-
-		public void Stop() {
-			noticeListener.Stop();
-			httpListener.Close();
-			lock (this) {
-				if (client != null) client.Close();
-			}
 		}
 
 		/// <summary>
@@ -102,41 +93,30 @@ namespace Recorder
 		}
 
 		private void AcceptLoop() {
-			try {
-				while (true) {
-					Socket accepted = noticeListener.AcceptSocket();
-					accepted.ReceiveTimeout = 5000;
-					lock (this) {
-						// 後の接続が前の接続に代わる
-						if (client != null) client.Close();
-						client = accepted;
-					}
-					log.WriteLine("1048: connected from {0}", accepted.RemoteEndPoint);
+			while (true) {
+				Socket accepted = noticeListener.AcceptSocket();
+				accepted.ReceiveTimeout = 5000;
+				lock (this) {
+					// 後の接続が前の接続に代わる
+					if (client != null) client.Close();
+					client = accepted;
 				}
-			} catch (SocketException) {
-				// 停止
-			} catch (ObjectDisposedException) {
+				log.WriteLine("1048: connected from {0}", accepted.RemoteEndPoint);
 			}
 		}
 
 		private void HttpLoop() {
-			while (httpListener.IsListening) {
-				HttpListenerContext context;
-				try {
-					context = httpListener.GetContext();
-				} catch (Exception) {
-					return;
-				}
+			while (true) {
+				HttpListenerContext context = httpListener.GetContext();
 				HttpListenerRequest request = context.Request;
 				log.WriteLine("HTTP: {0}{1}", request.Url.AbsolutePath, request.Url.Query);
 				HttpListenerBasicIdentity identity = context.User == null ? null : context.User.Identity as HttpListenerBasicIdentity;
 				bool authorised = identity != null && identity.Name == username && identity.Password == password;
-				bool found = request.Url.AbsolutePath == "/remote/remote.htm";
-				context.Response.StatusCode = !authorised ? 401 : found ? 200 : 404;
+				context.Response.StatusCode = authorised ? 200 : 401;
 				if (!authorised) context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"remote\"");
 				log.WriteLine("HTTP: answer {0}", context.Response.StatusCode);
 				context.Response.Close();
-				if (authorised && found && request.QueryString["monicom"] == "1") {
+				if (authorised && request.QueryString["monicom"] == "1") {
 					if (status >= 0) {
 						SendNotice(2, status);
 					} else {
