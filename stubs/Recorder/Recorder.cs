@@ -60,7 +60,7 @@ namespace Recorder
 		/// <summary>
 		/// ポート番号をコードに変換します。
 		/// </summary>
-		public static int PortToCode(int port) {
+		private static int PortToCode(int port) {
 			int sum = ~port & 0xffff;
 			int code = 0;
 			for (int i = 0; i < 16; i++) {
