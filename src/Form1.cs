@@ -322,15 +322,17 @@ namespace rd_monitor
 		/// <returns>成功した場合、trueを返します。</returns>
 		private bool HttpAccess(string url) {
 			try {
-				WebClient webClient = new WebClient();
-				NetworkCredential creditial = new NetworkCredential(setting.username, setting.password);
-				webClient.Credentials = creditial;
-				Stream data = webClient.OpenRead(url);
-				StreamReader reader = new StreamReader(data);
-				// The body is read to the end only so the request finishes; what the recorder
-				// returns is not used. Any failure is shown to the user and reported as false.
-				reader.ReadToEnd(); // 戻り値は読まずに捨てる
-				data.Close();
+				using (WebClient webClient = new WebClient()) {
+					NetworkCredential creditial = new NetworkCredential(setting.username, setting.password);
+					webClient.Credentials = creditial;
+					using (Stream data = webClient.OpenRead(url))
+					using (StreamReader reader = new StreamReader(data)) {
+						// The body is read to the end only so the request finishes; what the recorder
+						// returns is not used. Any failure is shown to the user and reported as false.
+						reader.ReadToEnd(); // 戻り値は読まずに捨てる
+						data.Close();
+					}
+				}
 				return true;
 			} catch (Exception ex) {
 				MessageBox.Show(ex.ToString());
@@ -619,13 +621,18 @@ namespace rd_monitor
 		/// ネットワーク接続・受信します。
 		/// </summary>
 		public void Run() {
-			// 本体情報
-			IPAddress hostIP = Dns.GetHostByName(control.Setting.hostName).AddressList[0];
-			IPEndPoint endPoint = new IPEndPoint(hostIP, 1048);
+			Socket socket;
+			try {
+				// 本体情報
+				IPAddress hostIP = Dns.GetHostByName(control.Setting.hostName).AddressList[0];
+				IPEndPoint endPoint = new IPEndPoint(hostIP, 1048);
 
-			// 接続
-			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			socket.Connect(endPoint);
+				// 接続
+				socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				socket.Connect(endPoint);
+			} catch (SocketException) {
+				return; // 本体が見つからない（電源OFF、ホスト名違い）ので受信しない
+			}
 			if (!socket.Connected)
 				return;
 
@@ -640,6 +647,9 @@ namespace rd_monitor
 					byte[] recvData = new byte[recvLen];
 					socket.Receive(recvData, recvLen, SocketFlags.None);
 
+					if (recvLen < 8)
+						continue; // ヘッダーに満たないので無視
+
 					int p = 0;
 					// Each message starts with a big-endian header: a 2-byte total length, 2 bytes
 					// that are read but not used, then a 4-byte message type. The whole of
@@ -653,8 +663,6 @@ namespace rd_monitor
 										| (recvData[p++] << 12)
 										| (recvData[p++] << 8)
 										| recvData[p++];
-					// The header is read before this check, so a read of fewer than 8 bytes throws
-					// out of Run and ends the thread.
 					if (rcvLen != recvLen)
 						continue; // Dataが長さが違うので無視
 

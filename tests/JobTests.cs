@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -21,6 +22,18 @@ namespace rd_monitor.Tests
 				Assert.Equal("pass", form.Setting.password);
 				Assert.Equal("localhost", form.Setting.hostName);
 				form.Close();
+			}
+
+			// 本体が見つからなくても、プログラムは終わらない
+			Setting away = Harness.LocalSetting();
+			away.hostName = "no-such-host.invalid";
+			away.password = "00";
+			string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "rd_monitor.exe");
+			away.Serialise(Path.Combine(Path.GetDirectoryName(program), "setting.xml"));
+			using (Process process = Process.Start("mono", program)) {
+				bool ended = process.WaitForExit(5000);
+				if (!ended) process.Kill();
+				Assert.False(ended);
 			}
 		}
 
@@ -89,6 +102,12 @@ namespace rd_monitor.Tests
 				Harness.PumpUntil(() => Harness.Log.Contains("data 99, answer 10-48"));
 				Application.DoEvents();
 				Assert.Equal("モニター不可（本体録画中）", form.StatusText);
+
+				// 8バイトに満たない受信は捨て、次の通知を受け続ける
+				Harness.Recorder.SendPart(new byte[] { 0, 12, 0 });
+				System.Threading.Thread.Sleep(300);
+				Harness.Recorder.SendNotice(2, 9);
+				Harness.PumpUntil(() => form.StatusText == "モニター不可（本体電源OFF）");
 				form.Close();
 			}
 		}

@@ -92,6 +92,15 @@ namespace Recorder
 			}
 		}
 
+		/// <summary>
+		/// 通知の一部だけを送ります（返事は読みません）。
+		/// </summary>
+		public void SendPart(byte[] part) {
+			lock (this) {
+				client.Send(part);
+			}
+		}
+
 		private void AcceptLoop() {
 			while (true) {
 				Socket accepted = noticeListener.AcceptSocket();
