@@ -106,11 +106,11 @@ namespace rd_monitor
 			TopMost = menuViewTopmost.Checked = setting.topmost;
 
 			// メッセージ受信スレッドを立ち上げる
-			SocketThread database = new SocketThread(this);
+			SocketThread receiver = new SocketThread(this);
 			// This thread is started only here, and it connects only once. A hostName changed
 			// later through Options takes effect for the socket on the next run, while HTTP keys
 			// use the new name at once.
-			socketThread = new System.Threading.Thread(new ThreadStart(database.Run));
+			socketThread = new System.Threading.Thread(new ThreadStart(receiver.Run));
 			socketThread.Start();
 
 			monitorStarted = false;
@@ -696,24 +696,24 @@ namespace rd_monitor
 								// sum is inverted and kept to 16 bits. With code 0 the sum is 0
 								// and the port is 0xffff (65535). With only bit 19 set the sum is
 								// 1 and the port is 65534.
-								int hoge1 = (code >> 22 & 1) * 0x08;
-								int hoge2 = (code >> 21 & 1) * 0x8000;
-								int hoge3 = (code >> 20 & 1) * 0x0200;
-								int hoge4 = (code >> 19 & 1) * 0x0001;
-								int hoge5 = (code >> 18 & 1) * 0x1000;
-								int hoge6 = (code >> 17 & 1) * 0x0004;
-								int hoge7 = (code >> 15 & 1) * 0x0080;
-								int hoge8 = (code >> 13 & 1) * 0x0400;
-								int hoge9 = (code >> 12 & 1) * 0x0010;
-								int hoge10 = (code >> 10 & 1) * 0x0040;
-								int hoge11 = (code >> 9 & 1) * 0x4000;
-								int hoge12= (code >> 7 & 1) * 0x0002;
-								int hoge13 = (code >> 5 & 1) * 0x0800;
-								int hoge14 = (code >> 4 & 1) * 0x0100;
-								int hoge15 = (code >> 3 & 1) * 0x2000;
-								int hoge16 = (code >> 1 & 1) * 0x0020;
-								port = ~(hoge1 + hoge2 + hoge3 + hoge4 + hoge5 + hoge6 + hoge7 + hoge8
-									+ hoge9 + hoge10 + hoge11 + hoge12 + hoge13 + hoge14 + hoge15 + hoge16) & 0xffff;
+								int bit22 = (code >> 22 & 1) * 0x08;
+								int bit21 = (code >> 21 & 1) * 0x8000;
+								int bit20 = (code >> 20 & 1) * 0x0200;
+								int bit19 = (code >> 19 & 1) * 0x0001;
+								int bit18 = (code >> 18 & 1) * 0x1000;
+								int bit17 = (code >> 17 & 1) * 0x0004;
+								int bit15 = (code >> 15 & 1) * 0x0080;
+								int bit13 = (code >> 13 & 1) * 0x0400;
+								int bit12 = (code >> 12 & 1) * 0x0010;
+								int bit10 = (code >> 10 & 1) * 0x0040;
+								int bit9 = (code >> 9 & 1) * 0x4000;
+								int bit7 = (code >> 7 & 1) * 0x0002;
+								int bit5 = (code >> 5 & 1) * 0x0800;
+								int bit4 = (code >> 4 & 1) * 0x0100;
+								int bit3 = (code >> 3 & 1) * 0x2000;
+								int bit1 = (code >> 1 & 1) * 0x0020;
+								port = ~(bit22 + bit21 + bit20 + bit19 + bit18 + bit17 + bit15 + bit13
+									+ bit12 + bit10 + bit9 + bit7 + bit5 + bit4 + bit3 + bit1) & 0xffff;
 
 								NotifyPort(port);
 								break;
