@@ -188,7 +188,7 @@ namespace rd_monitor
 					this.menuItem2,
 					this.menuFileExit});
 			this.menuFile.Text = "ファイル(&F)";
-			this.menuFile.Popup += new System.EventHandler(this.menuFile_Click);
+			this.menuFile.Popup += new System.EventHandler(this.menuFile_Popup);
 			// 
 			// menuFileConnect
 			// 
@@ -323,8 +323,8 @@ namespace rd_monitor
 		private bool HttpAccess(string url) {
 			try {
 				using (WebClient webClient = new WebClient()) {
-					NetworkCredential creditial = new NetworkCredential(setting.username, setting.password);
-					webClient.Credentials = creditial;
+					NetworkCredential credential = new NetworkCredential(setting.username, setting.password);
+					webClient.Credentials = credential;
 					using (Stream data = webClient.OpenRead(url))
 					using (StreamReader reader = new StreamReader(data)) {
 						// The body is read to the end only so the request finishes; what the recorder
@@ -354,8 +354,8 @@ namespace rd_monitor
 			string templatePath = Path.Combine(appPath, "template.html");
 			string template;
 			try {
-				using (StreamReader outfile = File.OpenText(templatePath)) {
-					template = outfile.ReadToEnd();
+				using (StreamReader reader = File.OpenText(templatePath)) {
+					template = reader.ReadToEnd();
 				}
 			} catch (Exception) {
 				MessageBox.Show(this, templatePath + "を開けません");
@@ -379,7 +379,7 @@ namespace rd_monitor
 			}
 
 			// そいつをロード
-			Object pathObj = (Object)tempPath;
+			Object pathObj = tempPath;
 			// The browser is pointed at the rewritten file, not at the stream URL, so the page
 			// that loads the stream comes from the template.
 			axWebBrowser.Navigate2(ref pathObj);
@@ -483,7 +483,7 @@ namespace rd_monitor
 			if (state >= statusMessage.Length) return;
 			SetStatusText(statusMessage[state]);
 		}
-		private void SetStatusText(string state) { statusBarText.Text = state; }
+		private void SetStatusText(string text) { statusBarText.Text = text; }
 
 		#endregion
 
@@ -516,7 +516,7 @@ namespace rd_monitor
 
 		#region メニューイベント
 
-		private void menuFile_Click(object sender, System.EventArgs e) {
+		private void menuFile_Popup(object sender, System.EventArgs e) {
 			// The menu items are enabled again each time the File menu opens, so they always
 			// follow monitorStarted at that moment.
 			menuFileConnect.Enabled = !monitorStarted;
@@ -655,7 +655,7 @@ namespace rd_monitor
 					// that are read but not used, then a 4-byte message type. The whole of
 					// Available is taken as one message, so a reply split across reads, or two
 					// replies joined in one read, fails the length check below and is dropped.
-					int rcvLen = (recvData[p++] << 8)
+					int messageLen = (recvData[p++] << 8)
 								| recvData[p++];
 					int unknown = (recvData[p++] << 8)
 								| recvData[p++];
@@ -663,7 +663,7 @@ namespace rd_monitor
 										| (recvData[p++] << 12)
 										| (recvData[p++] << 8)
 										| recvData[p++];
-					if (rcvLen != recvLen)
+					if (messageLen != recvLen)
 						continue; // Dataが長さが違うので無視
 
 					// パケット処理
@@ -676,7 +676,7 @@ namespace rd_monitor
 					if ((messageType & 0x10000000) != 0) {
 						// 自作系
 						// length(2byte) + ?(2byte) + 0x10000000(4byte) + messageType(1byte) + data(3byte)
-						if (rcvLen != 12)
+						if (messageLen != 12)
 							continue; // 長さが違うので無視
 
 						int type = recvData[p++];
