@@ -24,9 +24,9 @@ namespace rd_monitor
 		private System.Threading.Thread socketThread;
 		private AxSHDocVw.AxWebBrowser axWebBrowser;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem menuView;
 		private System.Windows.Forms.MenuItem menuViewTopmost;
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem menuHelp;
 		private System.Windows.Forms.StatusBar statusBar;
 		private System.Windows.Forms.StatusBarPanel statusBarText;
 		private System.Windows.Forms.MenuItem menuFileExit;
@@ -34,8 +34,8 @@ namespace rd_monitor
 		private System.Windows.Forms.MenuItem menuViewOption;
 		private System.Windows.Forms.MenuItem menuViewStatusBar;
 		private System.Windows.Forms.MenuItem menuViewTitleBar;
-		private System.Windows.Forms.MenuItem menuItem8;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem menuViewSeparator;
+		private System.Windows.Forms.MenuItem menuFileSeparator;
 
 		private bool monitorStarted;
 		private Setting setting;
@@ -145,15 +145,15 @@ namespace rd_monitor
 			this.menuFileConnect = new System.Windows.Forms.MenuItem();
 			this.menuFileDisconnect = new System.Windows.Forms.MenuItem();
 			this.menuFileReconnect = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.menuFileSeparator = new System.Windows.Forms.MenuItem();
 			this.menuFileExit = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.menuView = new System.Windows.Forms.MenuItem();
 			this.menuViewStatusBar = new System.Windows.Forms.MenuItem();
 			this.menuViewTitleBar = new System.Windows.Forms.MenuItem();
-			this.menuItem8 = new System.Windows.Forms.MenuItem();
+			this.menuViewSeparator = new System.Windows.Forms.MenuItem();
 			this.menuViewTopmost = new System.Windows.Forms.MenuItem();
 			this.menuViewOption = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.menuHelp = new System.Windows.Forms.MenuItem();
 			this.menuHelpVersion = new System.Windows.Forms.MenuItem();
 			this.statusBar = new System.Windows.Forms.StatusBar();
 			this.statusBarText = new System.Windows.Forms.StatusBarPanel();
@@ -175,8 +175,8 @@ namespace rd_monitor
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 					this.menuFile,
-					this.menuItem3,
-					this.menuItem4});
+					this.menuView,
+					this.menuHelp});
 			// 
 			// menuFile
 			// 
@@ -185,7 +185,7 @@ namespace rd_monitor
 					this.menuFileConnect,
 					this.menuFileDisconnect,
 					this.menuFileReconnect,
-					this.menuItem2,
+					this.menuFileSeparator,
 					this.menuFileExit});
 			this.menuFile.Text = "ファイル(&F)";
 			this.menuFile.Popup += new System.EventHandler(this.menuFile_Popup);
@@ -208,10 +208,10 @@ namespace rd_monitor
 			this.menuFileReconnect.Text = "再接続(&R)";
 			this.menuFileReconnect.Click += new System.EventHandler(this.menuFileReconnect_Click);
 			// 
-			// menuItem2
+			// menuFileSeparator
 			// 
-			this.menuItem2.Index = 3;
-			this.menuItem2.Text = "-";
+			this.menuFileSeparator.Index = 3;
+			this.menuFileSeparator.Text = "-";
 			// 
 			// menuFileExit
 			// 
@@ -219,16 +219,16 @@ namespace rd_monitor
 			this.menuFileExit.Text = "終了(&E)";
 			this.menuFileExit.Click += new System.EventHandler(this.menuFileExit_Click);
 			// 
-			// menuItem3
+			// menuView
 			// 
-			this.menuItem3.Index = 1;
-			this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuView.Index = 1;
+			this.menuView.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 					this.menuViewStatusBar,
 					this.menuViewTitleBar,
-					this.menuItem8,
+					this.menuViewSeparator,
 					this.menuViewTopmost,
 					this.menuViewOption});
-			this.menuItem3.Text = "表示(&V)";
+			this.menuView.Text = "表示(&V)";
 			// 
 			// menuViewStatusBar
 			// 
@@ -243,10 +243,10 @@ namespace rd_monitor
 			this.menuViewTitleBar.Visible = false;
 			this.menuViewTitleBar.Click += new System.EventHandler(this.menuViewTitleBar_Click);
 			// 
-			// menuItem8
+			// menuViewSeparator
 			// 
-			this.menuItem8.Index = 2;
-			this.menuItem8.Text = "-";
+			this.menuViewSeparator.Index = 2;
+			this.menuViewSeparator.Text = "-";
 			// 
 			// menuViewTopmost
 			// 
@@ -261,12 +261,12 @@ namespace rd_monitor
 			this.menuViewOption.Text = "オプション(&O)";
 			this.menuViewOption.Click += new System.EventHandler(this.menuViewOption_Click);
 			// 
-			// menuItem4
+			// menuHelp
 			// 
-			this.menuItem4.Index = 2;
-			this.menuItem4.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuHelp.Index = 2;
+			this.menuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 					this.menuHelpVersion});
-			this.menuItem4.Text = "ヘルプ(&H)";
+			this.menuHelp.Text = "ヘルプ(&H)";
 			// 
 			// menuHelpVersion
 			// 
